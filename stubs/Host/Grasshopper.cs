@@ -12,7 +12,7 @@ using Grasshopper.Kernel.Parameters;
 
 namespace Grasshopper.Kernel
 {
-  public enum GH_ParamAccess { item, list, tree }
+  public enum GH_ParamAccess { item, list }
 
   public enum GH_RuntimeMessageLevel { Warning, Error }
 
@@ -27,13 +27,13 @@ namespace Grasshopper.Kernel
 
   public abstract class GH_AssemblyInfo
   {
-    public virtual string Name => GetType().Assembly.GetName().Name;
-    public virtual Bitmap Icon => null;
-    public virtual string Description => "";
-    public virtual Guid Id => Guid.Empty;
-    public virtual string AuthorName => "";
-    public virtual string AuthorContact => "";
-    public virtual string AssemblyVersion => "";
+    public abstract string Name { get; }
+    public abstract Bitmap Icon { get; }
+    public abstract string Description { get; }
+    public abstract Guid Id { get; }
+    public abstract string AuthorName { get; }
+    public abstract string AuthorContact { get; }
+    public abstract string AssemblyVersion { get; }
   }
 
   public abstract class GH_Component
