@@ -53,7 +53,7 @@ public class GeometryTests
   [Fact]
   public void GeometryExtractGivesChosenPropertiesOrAllTwelve()
   {
-    Brep brep = new Sphere(Point3d.Origin, 5).ToBrep();
+    Brep brep = new Box(Plane.WorldXY, new Interval(0, 1), new Interval(0, 2), new Interval(0, 3)).ToBrep();
     var geom = new CollabGeom(brep, new Plane(new Point3d(1, 2, 3), Vector3d.XAxis), "alice", Color.FromArgb(255, 0, 0), "hello");
     var extract = new GeometryExtract();
 

@@ -14,6 +14,9 @@ using Servers;
 using WebSocketSharp;
 using Xunit;
 
+// Rhino3dm's Sphere.ToBrep is not safe to call from two threads at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class ServiceTests
 {
   static int FreePort()
@@ -103,9 +106,9 @@ public class ServiceTests
   public void SubmittedGeometryReachesEveryPool()
   {
     int port = FreePort();
-    var server = PoolServer.Start(port);
+    var server = new PoolServer(port);
     string url = $"ws://localhost:{port}";
-    var breps = new[] { new Sphere(Point3d.Origin, 5).ToBrep(), new Box(Plane.WorldXY, new Interval(0, 4), new Interval(0, 2), new Interval(0, 1)).ToBrep() };
+    var breps = new[] { new Box(Plane.WorldXY, new Interval(0, 5), new Interval(0, 5), new Interval(0, 5)).ToBrep(), new Box(Plane.WorldXY, new Interval(0, 4), new Interval(0, 2), new Interval(0, 1)).ToBrep() };
     var planes = new[] { new Plane(new Point3d(1, 2, 3), Vector3d.XAxis), Plane.WorldXY };
     var colours = new[] { Color.FromArgb(255, 0, 0), Color.FromArgb(0, 0, 255) };
     var pool = new GeometryPoolComponent();
@@ -132,7 +135,7 @@ public class ServiceTests
     finally
     {
       fetcher.Solve(url, false);
-      server.Stop();
+      server.Dispose();
     }
   }
 
@@ -140,7 +143,7 @@ public class ServiceTests
   public void PoolComponentsReportTheErrorsTheyCheck()
   {
     var submit = new SubmitGeometry();
-    submit.Solve(new[] { new Sphere(Point3d.Origin, 1).ToBrep() }, new[] { Plane.WorldXY, Plane.WorldXY }, new[] { "a" }, new[] { Color.Red }, new[] { "m" }, new WebSocket("ws://localhost:1"), true);
+    submit.Solve(new[] { new Box(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1), new Interval(0, 1)).ToBrep() }, new[] { Plane.WorldXY, Plane.WorldXY }, new[] { "a" }, new[] { Color.Red }, new[] { "m" }, new WebSocket("ws://localhost:1"), true);
     var status = new GeometryPoolComponent().Solve("not a url", true)[1][0];
 
     Assert.Equal(new[] { "Input lists must have the same length." }, submit.RuntimeMessages(GH_RuntimeMessageLevel.Error));

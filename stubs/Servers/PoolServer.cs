@@ -1,39 +1,90 @@
 // Small working geometry-pool server, standing in for the one that the Collaborative Geometry
 // plug-in talks to. Messages are the MessageBase JSON of messages.cs: "action" as its number and
-// "payload" a list of geometry objects, which the pool keeps as JSON.
+// "payload" a list of geometry objects, which the pool keeps as JSON. It runs on the framework's
+// HttpListener WebSockets: WebSocketSharp's server drops a client whose first message arrives
+// while the session is still opening (Delegate.BeginInvoke is not supported on .NET).
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using WebSocketSharp;
-using WebSocketSharp.Server;
 
 namespace Servers
 {
-  public class PoolServer : WebSocketBehavior
+  public sealed class PoolServer : IDisposable
   {
     // Numbers of MessageType.Create and MessageType.GetAll.
     const int Create = 1, GetAll = 5;
 
-    List<JToken> pool;
+    readonly HttpListener listener = new HttpListener();
+    readonly List<JToken> pool = new List<JToken>();
+    readonly List<WebSocket> clients = new List<WebSocket>();
 
-    public static WebSocketServer Start(int port)
+    public PoolServer(int port)
     {
-      var pool = new List<JToken>();
-      var server = new WebSocketServer(IPAddress.Loopback, port, false);
-      server.AddWebSocketService<PoolServer>("/", session => session.pool = pool);
-      server.Start();
-      return server;
+      listener.Prefixes.Add($"http://localhost:{port}/");
+      listener.Start();
+      Task.Run(Accept);
+    }
+
+    public void Dispose() => listener.Close();
+
+    async Task Accept()
+    {
+      while (true)
+      {
+        HttpListenerContext context;
+        try
+        {
+          context = await listener.GetContextAsync();
+        }
+        catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException)
+        {
+          return;
+        }
+        _ = Serve((await context.AcceptWebSocketAsync(null)).WebSocket);
+      }
+    }
+
+    async Task Serve(WebSocket socket)
+    {
+      lock (pool) clients.Add(socket);
+      var buffer = new byte[8192];
+      var message = new MemoryStream();
+      try
+      {
+        while (true)
+        {
+          WebSocketReceiveResult result = await socket.ReceiveAsync(buffer, CancellationToken.None);
+          if (result.MessageType == WebSocketMessageType.Close) break;
+          message.Write(buffer, 0, result.Count);
+          if (!result.EndOfMessage) continue;
+          OnMessage(socket, JObject.Parse(Encoding.UTF8.GetString(message.ToArray())));
+          message.SetLength(0);
+        }
+        await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+      }
+      catch (WebSocketException)
+      {
+      }
+      finally
+      {
+        lock (pool) clients.Remove(socket);
+      }
     }
 
     /// <summary>
     /// Create keeps each item whose guid the pool does not hold yet and broadcasts those items to
     /// every client; GetAll answers the sender with the whole pool.
     /// </summary>
-    protected override void OnMessage(MessageEventArgs e)
+    void OnMessage(WebSocket sender, JObject message)
     {
-      JObject message = JObject.Parse(e.Data);
       JArray payload = message["payload"] as JArray ?? new JArray();
       lock (pool)
       {
@@ -42,16 +93,20 @@ namespace Servers
           case Create:
             var added = payload.Where(item => pool.All(held => (string)held["guid"] != (string)item["guid"])).ToList();
             pool.AddRange(added);
-            Sessions.Broadcast(Message(Create, added));
+            foreach (WebSocket client in clients.Where(c => c.State == WebSocketState.Open))
+              Send(client, Create, added);
             break;
           case GetAll:
-            Send(Message(GetAll, pool));
+            Send(sender, GetAll, pool);
             break;
         }
       }
     }
 
-    static string Message(int action, IEnumerable<JToken> items) =>
-      new JObject { ["action"] = action, ["payload"] = new JArray(items) }.ToString(Formatting.None);
+    static void Send(WebSocket client, int action, IEnumerable<JToken> items)
+    {
+      string json = new JObject { ["action"] = action, ["payload"] = new JArray(items) }.ToString(Formatting.None);
+      client.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Text, true, CancellationToken.None).GetAwaiter().GetResult();
+    }
   }
 }

@@ -8,6 +8,6 @@ using Servers;
 int planningPort = args.Length > 0 ? int.Parse(args[0]) : 5000;
 int poolPort = args.Length > 1 ? int.Parse(args[1]) : 8080;
 using var planning = new PlanningService(planningPort);
-var pool = PoolServer.Start(poolPort);
+using var pool = new PoolServer(poolPort);
 Console.WriteLine($"Planning service on http://localhost:{planningPort}, geometry pool on ws://localhost:{poolPort}/");
 Thread.Sleep(Timeout.Infinite);
