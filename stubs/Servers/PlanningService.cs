@@ -13,42 +13,22 @@ using Newtonsoft.Json.Linq;
 
 namespace Servers
 {
-  public sealed class PlanningService : IDisposable
+  public sealed class PlanningService : LoopbackServer
   {
-    readonly HttpListener listener = new HttpListener();
+    public PlanningService(int port) : base(port) { }
 
-    public PlanningService(int port)
+    protected override Task Handle(HttpListenerContext context)
     {
-      listener.Prefixes.Add($"http://localhost:{port}/");
-      listener.Start();
-      Task.Run(Serve);
-    }
-
-    public void Dispose() => listener.Close();
-
-    async Task Serve()
-    {
-      while (true)
-      {
-        HttpListenerContext context;
-        try
-        {
-          context = await listener.GetContextAsync();
-        }
-        catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException)
-        {
-          return;
-        }
-        string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-        string path = context.Request.Url.AbsolutePath;
-        Console.WriteLine($"POST {path}: {body}");
-        (int status, JObject answer) = path == "/generate_bridge" ? GenerateBridge(JObject.Parse(body)) : Generate(JObject.Parse(body));
-        byte[] bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
-        context.Response.StatusCode = status;
-        context.Response.ContentType = "application/json";
-        context.Response.OutputStream.Write(bytes);
-        context.Response.Close();
-      }
+      string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+      string path = context.Request.Url.AbsolutePath;
+      Console.WriteLine($"POST {path}: {body}");
+      (int status, JObject answer) = path == "/generate_bridge" ? GenerateBridge(JObject.Parse(body)) : Generate(JObject.Parse(body));
+      byte[] bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
+      context.Response.StatusCode = status;
+      context.Response.ContentType = "application/json";
+      context.Response.OutputStream.Write(bytes);
+      context.Response.Close();
+      return Task.CompletedTask;
     }
 
     static (int, JObject) Generate(JObject body)

@@ -17,43 +17,19 @@ using Newtonsoft.Json.Linq;
 
 namespace Servers
 {
-  public sealed class PoolServer : IDisposable
+  public sealed class PoolServer : LoopbackServer
   {
     // Numbers of MessageType.Create and MessageType.GetAll.
     const int Create = 1, GetAll = 5;
 
-    readonly HttpListener listener = new HttpListener();
     readonly List<JToken> pool = new List<JToken>();
     readonly List<WebSocket> clients = new List<WebSocket>();
 
-    public PoolServer(int port)
-    {
-      listener.Prefixes.Add($"http://localhost:{port}/");
-      listener.Start();
-      Task.Run(Accept);
-    }
+    public PoolServer(int port) : base(port) { }
 
-    public void Dispose() => listener.Close();
-
-    async Task Accept()
+    protected override async Task Handle(HttpListenerContext context)
     {
-      while (true)
-      {
-        HttpListenerContext context;
-        try
-        {
-          context = await listener.GetContextAsync();
-        }
-        catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException)
-        {
-          return;
-        }
-        _ = Serve((await context.AcceptWebSocketAsync(null)).WebSocket);
-      }
-    }
-
-    async Task Serve(WebSocket socket)
-    {
+      WebSocket socket = (await context.AcceptWebSocketAsync(null)).WebSocket;
       lock (pool) clients.Add(socket);
       var buffer = new byte[8192];
       var message = new MemoryStream();
