@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using CollaborativeGeometry;
 using CuroboPathPlanner;
 using Newtonsoft.Json;

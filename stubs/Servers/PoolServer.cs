@@ -3,7 +3,6 @@
 // "payload" a list of geometry objects, which the pool keeps as JSON. It runs on the framework's
 // HttpListener WebSockets: WebSocketSharp's server drops a client whose first message arrives
 // while the session is still opening (Delegate.BeginInvoke is not supported on .NET).
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
