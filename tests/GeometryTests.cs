@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using CollaborativeGeometry;
 using CuroboPathPlanner;
 using Newtonsoft.Json;
@@ -8,6 +11,17 @@ using Xunit;
 
 public class GeometryTests
 {
+  /// <summary>
+  /// Solves as Rhino does under a locale that writes a comma as the decimal separator.
+  /// </summary>
+  internal static List<object>[] InGerman(Func<List<object>[]> solve)
+  {
+    CultureInfo culture = CultureInfo.CurrentCulture;
+    CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+    try { return solve(); }
+    finally { CultureInfo.CurrentCulture = culture; }
+  }
+
   [Fact]
   public void CuboidObstacleCarriesNamePoseAndDims()
   {
@@ -40,12 +54,16 @@ public class GeometryTests
 
     var pose = new PlaneToPose().Solve(plane, 0.001);
     var back = (Plane)new PlaneFromQuaternion().Solve(pose[0][0], pose[1][0])[0][0];
+    var german = InGerman(() => new PlaneToPose().Solve(new Plane(new Point3d(1500, 2000, 3000), Vector3d.XAxis), 0.001));
+    var germanBack = InGerman(() => new PlaneFromQuaternion().Solve(german[0][0], german[1][0]));
 
     Assert.Equal("1,2,3", pose[0][0]);
     Assert.Equal(7, ((string)pose[2][0]).Split(',').Length);
     Assert.Equal(pose[0][0] + "," + pose[1][0], pose[2][0]);
     Assert.True(back.XAxis.EpsilonEquals(plane.XAxis, 1e-9) && back.YAxis.EpsilonEquals(plane.YAxis, 1e-9));
     Assert.Equal(new Point3d(1, 2, 3), back.Origin);
+    Assert.Equal("1.5,2,3,0.5,0.5,0.5,0.5", german[2][0]);
+    Assert.Equal(new Point3d(1.5, 2, 3), ((Plane)germanBack[0][0]).Origin);
   }
 
   [Fact]
@@ -57,10 +75,12 @@ public class GeometryTests
 
     var chosen = extract.Solve(geom, new[] { "Creator", "Coordinates", "Quaternion", "Color", "Message" });
     var all = extract.Solve(geom);
+    var german = InGerman(() => extract.Solve(geom, new[] { "Quaternion" }));
 
     Assert.Same(brep, chosen[0][0]);
     Assert.Equal(new object[] { "alice", "1,2,3", "0.5,0.5,0.5,0.5", Color.FromArgb(255, 0, 0), "hello" }, chosen[1]);
     Assert.Equal(12, all[1].Count);
     Assert.Equal("Brep", all[1][0]);
+    Assert.Equal("0.5,0.5,0.5,0.5", german[1][0]);
   }
 }

@@ -54,6 +54,8 @@ public class ServiceTests
     var next = call.Solve(url, null, targets, obstacles, Stick(0.1));
     var home = call.Solve(url, null, targets, obstacles, Stick(0.1), true);
     var bad = call.Solve(url, null, new[] { "1,2" }, obstacles, Stick(0.1));
+    var german = GeometryTests.InGerman(() => call.Solve(url, null, new[] { "0.5,1,0.5,1,0,0,0" }, obstacles, Stick(0.1), true));
+    var down = new CuroboCall().Solve($"http://localhost:{FreePort()}", null, targets, obstacles, Stick(0.1));
 
     Assert.Equal("True", first[0][0]);
     Assert.Contains("table", (string)first[1][0]);
@@ -65,6 +67,11 @@ public class ServiceTests
     Assert.Equal("False", bad[0][0]);
     Assert.Contains("7 numbers", (string)bad[1][0]);
     Assert.Empty(bad[2]);
+    Assert.Equal("0,-1.5708,1.5708,0,1.5708,0", german[2][0]);
+    Assert.Equal(Math.Atan2(1, 0.5), FirstJoint(german[2][1]), 9);
+    Assert.Equal("False", down[0][0]);
+    Assert.NotEmpty((string)down[1][0]);
+    Assert.Empty(down[2]);
   }
 
   [Fact]
@@ -78,9 +85,14 @@ public class ServiceTests
     };
 
     var idle = new CuroboCallBridge().Solve(false, $"http://localhost:{port}", null, null, 1000.0, sticks, sticks);
-    List<object>[] outputs;
+    var down = new CuroboCallBridge().Solve(true, $"http://localhost:{port}", null, null, 1000.0, sticks, sticks);
+    List<object>[] outputs, failed, german;
     using (new PlanningService(port))
+    {
       outputs = new CuroboCallBridge().Solve(true, $"http://localhost:{port}", null, null, 1000.0, sticks, sticks);
+      failed = new CuroboCallBridge().Solve(true, $"http://localhost:{port}", null, null, 1000.0, new[] { sticks[0], Stick(0.1) }, sticks);
+      german = GeometryTests.InGerman(() => new CuroboCallBridge().Solve(true, $"http://localhost:{port}", null, null, 1000.0, sticks, sticks));
+    }
 
     Assert.All(idle, Assert.Empty);
     Assert.Equal(true, outputs[0][0]);
@@ -89,6 +101,12 @@ public class ServiceTests
     Assert.Equal(Math.PI / 4, FirstJoint(outputs[2][1]), 9);
     Assert.Equal(Math.PI / 2, FirstJoint(outputs[3][1]), 9);
     Assert.Equal(2, outputs[4][0]);
+    Assert.Equal(false, down[0][0]);
+    Assert.NotEmpty((string)down[1][0]);
+    Assert.Equal(false, failed[0][0]);
+    Assert.Equal("stick_2: no target", failed[1][0]);
+    Assert.Empty(failed[2]);
+    Assert.Equal(outputs[2], german[2]);
   }
 
   static List<object>[] SolveUntilPoolHolds(GeometryPoolComponent pool, string url, bool fetch)
@@ -145,8 +163,16 @@ public class ServiceTests
     var submit = new SubmitGeometry();
     submit.Solve(new[] { new Box(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1), new Interval(0, 1)).ToBrep() }, new[] { Plane.WorldXY, Plane.WorldXY }, new[] { "a" }, new[] { Color.Red }, new[] { "m" }, new WebSocket("ws://localhost:1"), true);
     var status = new GeometryPoolComponent().Solve("not a url", true)[1][0];
+    var unreachable = new GeometryPoolComponent();
+    string deadUrl = $"ws://localhost:{FreePort()}";
+    var refused = unreachable.Solve(deadUrl, true)[1][0];
+    var again = unreachable.Solve(deadUrl, true)[1][0];
+    var idle = new GeometryPoolComponent().Solve(deadUrl, false)[1][0];
 
     Assert.Equal(new[] { "Input lists must have the same length." }, submit.RuntimeMessages(GH_RuntimeMessageLevel.Error));
     Assert.StartsWith("Connection failed: ", (string)status);
+    Assert.StartsWith("Connection failed: ", (string)refused);
+    Assert.StartsWith("Connection failed: ", (string)again);
+    Assert.Equal("Disconnected", idle);
   }
 }

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
+using System.Globalization;
 using Quaternion = Rhino.Geometry.Quaternion;
 using Plane = Rhino.Geometry.Plane;
 using Rhino.Geometry;
@@ -81,7 +82,7 @@ namespace CuroboPathPlanner
             // where the last trajectory ended.
             if (FromHome == true)
             {
-                lastPose = HomePose.Split(',').Select(o => Convert.ToDouble(o)).ToList();
+                lastPose = HomePose.Split(',').Select(o => Convert.ToDouble(o, CultureInfo.InvariantCulture)).ToList();
             }
 
             List<double[]> trajs = new List<double[]>();
@@ -89,14 +90,14 @@ namespace CuroboPathPlanner
             {
                 // Each target string is one comma-separated list of numbers and becomes one target
                 // array.
-                trajs.Add(t.Split(',').Select(o => Convert.ToDouble(o)).ToArray());
+                trajs.Add(t.Split(',').Select(o => Convert.ToDouble(o, CultureInfo.InvariantCulture)).ToArray());
             }
 
             var options = new RestClientOptions(url)
             {
                 Timeout = new TimeSpan(1, 1, 1)
             };
-            var client = new RestClient(options);
+            using var client = new RestClient(options);
             var request = new RestRequest("/generate", Method.Post);
             request.AddHeader("Content-Type", "application/json");
 
@@ -118,7 +119,17 @@ namespace CuroboPathPlanner
             var response = client.Execute(request);
 
             // cleaning up the response
-            JResponse jres = JsonConvert.DeserializeObject<JResponse>(response.Content);
+            JResponse jres = null;
+            try { jres = JsonConvert.DeserializeObject<JResponse>(response.Content ?? ""); }
+            catch (JsonException) { }
+            // An unreachable service or a body that is no JSON object is reported as an error.
+            if (jres == null)
+            {
+                DA.SetData(0, false);
+                DA.SetData(1, response.ErrorMessage ?? response.Content);
+                DA.SetDataTree(2, structure);
+                return;
+            }
             // The service omits the trajectory on failure, so only the result and reason are
             // reported and an empty tree clears the poses output.
             if (jres.traj == null)
@@ -133,7 +144,7 @@ namespace CuroboPathPlanner
                 List<string> trajList = new List<string>();
                 foreach (var traj in jres.traj)
                 {
-                    trajList.Add(string.Join(",", traj));
+                    trajList.Add(string.Join(",", traj.Select(v => v.ToString(CultureInfo.InvariantCulture))));
                 }
 
                 // Only a successful plan updates the start pose; on failure the next request

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
+using System.Globalization;
 using Quaternion = Rhino.Geometry.Quaternion;
 using Plane = Rhino.Geometry.Plane;
 using Rhino.Geometry;
@@ -73,7 +74,7 @@ namespace CuroboPathPlanner
             if (!request) return;
 
             var doubles = from x in HP.Split(',')
-                         select Convert.ToDouble(x);
+                         select Convert.ToDouble(x, CultureInfo.InvariantCulture);
 
             // The preview sticks are passed as both the target and pose lists, so the parent
             // sticks input is never used here.
@@ -82,7 +83,7 @@ namespace CuroboPathPlanner
             {
                 Timeout = new TimeSpan(1, 1, 1)
             };
-            var client = new RestClient(options);
+            using var client = new RestClient(options);
             var request2 = new RestRequest("/generate_bridge", Method.Post);
             request2.AddHeader("Content-Type", "application/json");
 
@@ -91,16 +92,23 @@ namespace CuroboPathPlanner
             var response = client.Execute(request2);
 
             string content = response.Content;
-            // Any non-JSON response content makes parsing throw.
-            JObject res = JObject.Parse(content);
+            // A failed request or a body that is no JSON object is reported as a failure.
+            JObject res;
+            try { res = JObject.Parse(content ?? ""); }
+            catch (JsonReaderException)
+            {
+                DA.SetData(0, false);
+                DA.SetData(1, response.ErrorMessage ?? content);
+                return;
+            }
 
-            // Both stick_1 and stick_2 must carry a traj array or the cast throws.
-            JArray traj1 = (JArray)res["stick_1"]["traj"];
-            JArray traj2 = (JArray)res["stick_2"]["traj"];
+            // A stick without a traj array gives no poses.
+            JArray traj1 = res["stick_1"]?["traj"] as JArray ?? new JArray();
+            JArray traj2 = res["stick_2"]?["traj"] as JArray ?? new JArray();
 
             // Each joint state is flattened into one comma-separated string per pose.
-            List<string> cell_values1 = traj1.Select(inner => string.Join(",", (JArray)inner)).ToList();
-            List<string> cell_values2 = traj2.Select(inner => string.Join(",", (JArray)inner)).ToList();
+            List<string> cell_values1 = traj1.Select(inner => string.Join(",", ((JArray)inner).Select(v => ((double)v).ToString(CultureInfo.InvariantCulture)))).ToList();
+            List<string> cell_values2 = traj2.Select(inner => string.Join(",", ((JArray)inner).Select(v => ((double)v).ToString(CultureInfo.InvariantCulture)))).ToList();
 
             DA.SetData(0, response.IsSuccessful);
             DA.SetData(1, res["reason"]);

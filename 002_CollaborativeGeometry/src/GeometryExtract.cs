@@ -2,6 +2,7 @@ using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace CollaborativeGeometry
@@ -83,7 +84,7 @@ namespace CollaborativeGeometry
           case "Quaternion":
             double[] propValue = properties[prop] as double[];
             // Convert double array to a string
-            string propString = string.Join(",", propValue);
+            string propString = string.Join(",", propValue.Select(v => v.ToString(CultureInfo.InvariantCulture)));
             filteredResults.Add(propString);
             break;
           default:

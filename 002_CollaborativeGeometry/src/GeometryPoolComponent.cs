@@ -57,13 +57,16 @@ namespace CollaborativeGeometry
           WebSocket.OnOpen += WebSocket_OnOpen;
           WebSocket.OnMessage += WebSocket_OnMessage;
           WebSocket.Connect();
+          // A refused or failed handshake closes the socket instead of throwing.
+          if (WebSocket.ReadyState != WebSocketState.Open) throw new Exception("no connection to " + serverUrl);
 
-          DA.SetDataList(0, Pool);
+          lock (Pool) DA.SetDataList(0, Pool);
           DA.SetData(1, "Connected to " + serverUrl);
           DA.SetData(2, WebSocket);
         }
         catch (Exception ex)
         {
+          WebSocket = null;
           DA.SetData(1, "Connection failed: " + ex.Message);
         }
       }
@@ -83,8 +86,8 @@ namespace CollaborativeGeometry
         // output shows it only on a later solve.
         if (fetch && WebSocket != null) WebSocket.Send(MessageBase.FetchMessage().ToJson());
 
-        DA.SetDataList(0, Pool);
-        DA.SetData(1, "Already connected");
+        lock (Pool) DA.SetDataList(0, Pool);
+        DA.SetData(1, WebSocket != null ? "Already connected" : "Disconnected");
         DA.SetData(2, WebSocket);
       }
     }
@@ -96,6 +99,7 @@ namespace CollaborativeGeometry
     {
       // FromJson returns null when there is no payload array, and msg.action then throws.
       var msg = MessageBase.FromJson(e.Data);
+      lock (Pool)
       switch (msg.action)
       {
         case MessageType.Create:

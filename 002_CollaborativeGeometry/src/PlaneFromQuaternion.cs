@@ -1,6 +1,7 @@
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace CollaborativeGeometry
@@ -36,8 +37,8 @@ namespace CollaborativeGeometry
       DA.GetData(0, ref origin);
       DA.GetData(1, ref quaternion);
 
-      double[] existingOrigin = origin.Split(',').Select(o => Convert.ToDouble(o)).ToArray();
-      double[] existingQuaternion = quaternion.Split(',').Select(o => Convert.ToDouble(o)).ToArray();
+      double[] existingOrigin = origin.Split(',').Select(o => Convert.ToDouble(o, CultureInfo.InvariantCulture)).ToArray();
+      double[] existingQuaternion = quaternion.Split(',').Select(o => Convert.ToDouble(o, CultureInfo.InvariantCulture)).ToArray();
 
       // Fewer than four quaternion values, or three origin values, throws
       // IndexOutOfRangeException.

@@ -42,8 +42,8 @@ namespace CollaborativeGeometry
       // Origin is cleared so the quaternion captures only rotation from world XY.
       plane.Origin = Point3d.Origin;
       var q = Quaternion.Rotation(Plane.WorldXY, plane);
-      string poseOrigin = $"{origin.X},{origin.Y},{origin.Z}";
-      string quaternion = $"{q.A},{q.B},{q.C},{q.D}";
+      string poseOrigin = FormattableString.Invariant($"{origin.X},{origin.Y},{origin.Z}");
+      string quaternion = FormattableString.Invariant($"{q.A},{q.B},{q.C},{q.D}");
       // Pose is seven values: x,y,z then a,b,c,d.
       string pose = poseOrigin+"," + quaternion;
 

@@ -49,7 +49,7 @@ namespace Servers
       string error1 = Stick(body, "stick_1", out JArray traj1, out double z1);
       string error2 = Stick(body, "stick_2", out JArray traj2, out double z2);
       if ((error1 ?? error2) is string error)
-        return (400, new JObject { ["stick_1"] = new JObject { ["traj"] = new JArray() }, ["stick_2"] = new JObject { ["traj"] = new JArray() }, ["reason"] = error });
+        return (400, new JObject { ["reason"] = error });
       return (200, new JObject
       {
         ["stick_1"] = new JObject { ["traj"] = traj1 },
