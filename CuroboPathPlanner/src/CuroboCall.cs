@@ -113,7 +113,7 @@ namespace CuroboPathPlanner
                 // q1, q2, q3]; center needs at least 3 values and quat at least 4.
                 pose[i] = i < 3 ? center[i] : quat[i - 3];
             }
-            String body = new MotionReguest( robot, lastPose, trajs, curoboObstacles, pose, visualize).ToJson();
+            String body = new MotionRequest( robot, lastPose, trajs, curoboObstacles, pose, visualize).ToJson();
             request.AddStringBody(body, DataFormat.Json);
 
             var response = client.Execute(request);

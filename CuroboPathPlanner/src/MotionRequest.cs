@@ -8,7 +8,7 @@ namespace CuroboPathPlanner
     /// <summary>
     /// Body of the /generate request; public field names are the JSON keys the service reads.
     /// </summary>
-    internal class MotionReguest
+    internal class MotionRequest
     {
         public String robot_model;
         public List<double> start;
@@ -21,9 +21,9 @@ namespace CuroboPathPlanner
         public double[] stick_pose;
         public bool visualize;
 
-        public MotionReguest() { }
+        public MotionRequest() { }
 
-        public MotionReguest(string robot_model, List<double> start, List<double[]> targets, 
+        public MotionRequest(string robot_model, List<double> start, List<double[]> targets, 
             List<Obstacle> world_objs, double[] stick_pose, bool visualize)
         {
             this.robot_model = robot_model;
