@@ -77,8 +77,8 @@ namespace CuroboPathPlanner
 
             // No length check is made on pose or dims; a missing input yields an empty list in the
             // JSON.
-            CuboidObstacle robot = new CuboidObstacle(name, pos, dim);
-            DA.SetData(0, robot);
+            CuboidObstacle obstacle = new CuboidObstacle(name, pos, dim);
+            DA.SetData(0, obstacle);
         }
 
         protected override Bitmap Icon => SystemIcons.Warning.ToBitmap();

@@ -77,12 +77,12 @@ namespace CuroboPathPlanner
             DA.GetData(3, ref scale);
 
             // The trailing 1, 0, 0, 0 is an identity rotation, since a sphere has no orientation.
-            SphereObstacle robot = new SphereObstacle(name, new List<double> { 
+            SphereObstacle obstacle = new SphereObstacle(name, new List<double> { 
                 center.X * scale, center.Y * scale, center.Z * scale, 1, 0, 0, 0 }, radius * scale);
-            DA.SetData(0, robot);
+            DA.SetData(0, obstacle);
             // The preview uses the unscaled center and radius, so it stays in document units.
             DA.SetData(1, new Sphere(center, radius).ToBrep());
-            DA.SetData(2, robot.ToJson());
+            DA.SetData(2, obstacle.ToJson());
         }
 
         protected override Bitmap Icon => SystemIcons.Information.ToBitmap();
